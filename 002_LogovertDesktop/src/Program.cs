@@ -70,7 +70,7 @@ namespace LogovertDesktop
         /// </summary>
         private void InitializeLogger()
         {
-            Velviza.FRS.Logger.ErrorLogger.CreateLog(Velviza.FRS.Logger.ErrorLogger.FileType.Text,
+            Velviza.FRS.Logger.ErrorLogger.CreateLog(Velviza.FRS.Logger.ErrorLogger.FileType.CircularOpenClose,
                                                      _appSettings.ErrorLogPath, 5242880);
         }
 
