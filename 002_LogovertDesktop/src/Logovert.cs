@@ -776,9 +776,9 @@ namespace LogovertDesktop
                     // but not after the last
 
                     sb.Append(item);
-                    // The comma is left out only after the trait whose name matches the last entry
-                    // in _traits.
-                    if (_traits[_traits.Count - 1].CompareTo(item) != 0)
+                    // The comma is left out only after the last trait that is kept, as ReadPlotData
+                    // does for the rows.
+                    if (_traits.Last(t => _includeRawData || !_rawDataHeaders.Contains(t)).CompareTo(item) != 0)
                     {
                         sb.Append(",");
                     }
