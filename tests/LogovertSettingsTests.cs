@@ -20,6 +20,14 @@ namespace LogovertTests
             loaded.Load();
             Assert.Equal(@"C:\Trials\North", loaded.LastInputFolder);
             Assert.Equal(@"D:\Logs\", loaded.ErrorLogPath);
+
+            // A file that the user may only read, here held by a reader that shares it for reading.
+            using (new FileStream(SettingsFile, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                loaded = new LogovertSettings();
+                loaded.Load();
+                Assert.Equal(@"C:\Trials\North", loaded.LastInputFolder);
+            }
         }
 
         [Fact]

@@ -54,6 +54,15 @@ namespace LogovertTests
                                  "01/02/2020,10:00:02:000,1,2,A,3.5,12,55");
 
             Assert.Equal(new[] { "Range,Row,Table,Weight,Moisture,Test Weight", "1,2,A,3.5,12,55" }, output);
+
+            // One converter converting a second file writes that file's header and rows alone.
+            var logovert = new Logovert();
+            logovert.LogovertFile(Folder + "in.csv", Folder + "first.csv", false);
+            File.WriteAllLines(Folder + "in.csv", new[] { "Date,Time,Range,Row,Table,Weight,Height,Width",
+                                                          "01/02/2020,10:00:00:000,7,1,B,4.0,80,20" });
+            logovert.LogovertFile(Folder + "in.csv", Folder + "second.csv", false);
+            Assert.Equal(new[] { "Range,Row,Table,Weight,Height,Width", "7,1,B,4.0,80,20" },
+                         File.ReadAllLines(Folder + "second.csv"));
         }
 
         [Fact]
@@ -81,6 +90,10 @@ namespace LogovertTests
             // A header of under six columns is an FRS mobile header too.
             output = Convert("Date,Time,Range,Row,Height", "01/02/2020,10:00:00:000,1,1,50");
             Assert.Equal(new[] { "Range,Row,Height", "1,1,50" }, output);
+
+            // A seven-column FRS mobile log is read as FRS mobile, not as note taking.
+            output = Convert("Date,Time,Range,Row,Height,Lodging,Color", "01/02/2020,10:00:00:000,1,2,,3,");
+            Assert.Equal(new[] { "Range,Row,Lodging", "1,2,3" }, output);
         }
 
         [Fact]

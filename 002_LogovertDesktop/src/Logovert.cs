@@ -47,7 +47,7 @@ namespace LogovertDesktop
 
         /// <summary>
         /// Set from the most recent header line; DetermineLineType uses it to route every data line
-        /// that is not seven columns wide.
+        /// that is not seven columns wide, and every FRS mobile data line.
         /// </summary>
         public enum HeaderType
         {
@@ -72,8 +72,7 @@ namespace LogovertDesktop
 		public IList<String> _traits;
 		/// <summary>
 		/// _plotData, _fillerPlotData and _traitOrder are created once with the instance and are
-		/// not cleared by LogovertFile, so each call on the same instance adds to what earlier
-		/// calls left.
+		/// cleared by LogovertFile, so each call on the same instance starts afresh.
 		/// </summary>
 		public IList<String> _plotData = new List<String>();
         public IList<String> _fillerPlotData = new List<String>();
@@ -122,8 +121,13 @@ namespace LogovertDesktop
         /// </summary>
         public void LogovertFile(string inFile, string outFile, bool includeRawData)
         {
-            // _headers is rebuilt on every call, unlike the row lists.
+            // _headers is rebuilt on every call, and the rows, header and trait order of an earlier
+            // call are cleared.
             _headers = new List<string>();
+            _plotData.Clear();
+            _fillerPlotData.Clear();
+            _traitOrder.Clear();
+            _newHeader = null;
             _includeRawData = includeRawData;
 
             try
@@ -144,8 +148,7 @@ namespace LogovertDesktop
             catch (FileNotFoundException)
             {
                 // A missing input file still yields an output file. The output folder is created
-                // if needed, and WriteNewLog writes whatever header and rows this instance already
-                // holds; on a fresh instance that is an empty first line and no rows.
+                // if needed, and WriteNewLog writes an empty first line and no rows.
                 string outDirectory = Path.GetDirectoryName(outFile);
                 if (!String.IsNullOrEmpty(outDirectory))
                 {
@@ -454,10 +457,10 @@ namespace LogovertDesktop
             }
 
             // a line with seven columns is a note taking line
-            if (columns.Length == 7)
+            if (columns.Length == 7 && _headerType != HeaderType.FrsMobile)
 			{
-				// This test runs before the header type is consulted, so a seven-column line is
-				// parsed as note taking under every header type, FRS mobile and strip included.
+				// Under every header type but FRS mobile, a seven-column line is parsed as note
+				// taking.
 				return LineType.NoteTaking;
 			}
 

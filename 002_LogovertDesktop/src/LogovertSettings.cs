@@ -138,7 +138,7 @@ namespace LogovertDesktop
                 {
                     // XmlSerializer builds its object with the public parameterless constructor,
                     // so deserializing runs the directory check again.
-                    using (Stream fileStream = new FileStream(_settingsFilePath, FileMode.Open))
+                    using (Stream fileStream = new FileStream(_settingsFilePath, FileMode.Open, FileAccess.Read))
                     {
                         var loadSerializer = new XmlSerializer(typeof(LogovertSettings));
                         // DTDs are refused and no resolver is used while reading the file.
