@@ -186,8 +186,8 @@ namespace LogovertDesktop
 
         /// <summary>
         /// Treats the work as done when the pool's available worker count equals its maximum minus
-        /// threadsDeep, so only the caller's own threads are busy. It checks once a second for at
-        /// most 30 tries, then returns either way. Example: with a maximum of 10 and threadsDeep 1,
+        /// threadsDeep, so only the caller's own threads are busy. It checks once a second until
+        /// then, however long the work takes. Example: with a maximum of 10 and threadsDeep 1,
         /// it stops once 9 are available.
         /// </summary>
         private void WaitForThreads(int threadsDeep)
@@ -197,7 +197,7 @@ namespace LogovertDesktop
             var availableThreads = 0;
 
             // poll until all threads are done.
-            for (var wait = 30; wait > 0; wait--)
+            while (true)
             {
                 // The completion-port counts land in iocThreads and are not used.
                 ThreadPool.GetMaxThreads(out threads, out iocThreads);
@@ -251,13 +251,16 @@ namespace LogovertDesktop
             // display the done message
             if (_errorFiles.Count > 0)
             {
-                // Built after polling, from whatever loger_ErrorOccured has added by then.
+                // Built after polling, from what the converters have added by then.
                 var errorMsg = new StringBuilder();
                 errorMsg.AppendLine("An error has occured with the following file(s):");
-                foreach (var exArg in _errorFiles)
+                lock (theLock)
                 {
-                    errorMsg.Append(exArg.InFileName);
-                    errorMsg.Append(string.Format(" Error:{0}", exArg.ExceptionData.Message));
+                    foreach (var exArg in _errorFiles)
+                    {
+                        errorMsg.Append(exArg.InFileName);
+                        errorMsg.Append(string.Format(" Error:{0}", exArg.ExceptionData.Message));
+                    }
                 }
                 // Control updates go through the Dispatcher because this method runs off the UI
                 // thread.
@@ -293,8 +296,13 @@ namespace LogovertDesktop
             }
             catch (Exception e)
             {
-                // Exceptions caught here are logged but not added to _errorFiles, so they do not
-                // change the done message.
+                // Exceptions caught here are added to _errorFiles, so the done message names the
+                // file, and logged.
+                lock (theLock)
+                {
+                    _errorFiles.Add(new LogovertErrorEventArgs { InFileName = ((LogovertDataMsg)msgData).InputFile,
+                                                                 ExceptionData = e });
+                }
                 Velviza.FRS.Logger.ErrorLogger.WriteErrorToLog("GeneralException", e.Message, e.StackTrace);
             }
         }

@@ -85,9 +85,11 @@ namespace LogovertDesktop
         private static string GetDefaultBrowserPath()
         {
             string key = @"htmlfile\shell\open\command";
-            Microsoft.Win32.RegistryKey registryKey =
-                Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(key, false);
-            return ((string)registryKey.GetValue(null, null)).Split('"')[1];
+            using (Microsoft.Win32.RegistryKey registryKey =
+                Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(key, false))
+            {
+                return ((string)registryKey.GetValue(null, null)).Split('"')[1];
+            }
         }
 
     }
