@@ -117,7 +117,7 @@ namespace Velviza.FRS.Logger
 
             StringBuilder sb = new StringBuilder();
 
-            sb.Append(GetDateTime());
+            sb.Append(GetDateTime().Replace(",", seperator));
 
             foreach (BackUpData data in identifiers)
             {
@@ -134,7 +134,7 @@ namespace Velviza.FRS.Logger
                 sb.Append(data.Data + seperator);
             }
 
-            sw.WriteLine(sb.ToString().Trim(seperator[0], ' '));
+            sw.WriteLine(sb.ToString(0, sb.Length - seperator.Length).Trim(' '));
 
             CloseFile(fs, sw);
         }

@@ -92,6 +92,10 @@ namespace Velviza.FRS.Logger
 
         private static void DoLogCreateOrOpen(FileType type, string path, int sizeLimit)
         {
+            // A log that an earlier call keeps open is closed first, so its file is released.
+            if (_fileStream != null && _fileStream.CanWrite)
+                CloseLog();
+
             _lastKnownCircularFilePosition = 0;
             SizeLimit = sizeLimit;
             _logPath = path;
