@@ -767,6 +767,9 @@ namespace LogovertDesktop
                 sb.Append(headerColumns[4]);
                 sb.Append(",");
             }
+            // The comma is left out only after the last trait that is kept, as ReadPlotData does
+            // for the rows.
+            string lastKeptTrait = _traits.LastOrDefault(t => _includeRawData || !_rawDataHeaders.Contains(t));
             foreach (var item in _traits)
             {
                 if (_includeRawData || !_rawDataHeaders.Contains(item))
@@ -779,9 +782,7 @@ namespace LogovertDesktop
                     // but not after the last
 
                     sb.Append(item);
-                    // The comma is left out only after the last trait that is kept, as ReadPlotData
-                    // does for the rows.
-                    if (_traits.Last(t => _includeRawData || !_rawDataHeaders.Contains(t)).CompareTo(item) != 0)
+                    if (lastKeptTrait.CompareTo(item) != 0)
                     {
                         sb.Append(",");
                     }
