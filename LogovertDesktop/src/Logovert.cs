@@ -457,7 +457,7 @@ namespace LogovertDesktop
             }
 
             // a line with seven columns is a note taking line
-            if (columns.Length == 7 && _headerType != HeaderType.FrsMobile)
+            if (columns.Length == ColumnsInNoteTakingLine && _headerType != HeaderType.FrsMobile)
 			{
 				// Under every header type but FRS mobile, a seven-column line is parsed as note
 				// taking.
@@ -479,11 +479,11 @@ namespace LogovertDesktop
                         return LineType.FrsMobile;
                     case HeaderType.Plot:
                         {
-                            if (columns.Length == 7)
+                            if (columns.Length == ColumnsInNoteTakingLine)
                             {
                                 return LineType.NoteTaking;
                             }
-                            else if (columns.Length > 7)
+                            else if (columns.Length > ColumnsInNoteTakingLine)
                             {
                                 // More than seven columns is a weight line. Anything narrower, an
                                 // empty line included, is Unknown and stops the read.
@@ -496,11 +496,11 @@ namespace LogovertDesktop
                         }
                     case HeaderType.Strip:
                         {
-                            if (columns.Length == 7)
+                            if (columns.Length == ColumnsInNoteTakingLine)
                             {
                                 return LineType.NoteTaking;
                             }
-                            else if (columns.Length > 7)
+                            else if (columns.Length > ColumnsInNoteTakingLine)
                             {
                                 // Strip lines use the same width rule as plot lines; the cycle
                                 // check happens later, in CreateLogEntryFromStripLine.

@@ -71,7 +71,7 @@ namespace LogovertDesktop
         private void InitializeLogger()
         {
             Velviza.FRS.Logger.ErrorLogger.CreateLog(Velviza.FRS.Logger.ErrorLogger.FileType.CircularOpenClose,
-                                                     _appSettings.ErrorLogPath, 5242880);
+                                                     _appSettings.ErrorLogPath, 5 * Velviza.FRS.Logger.ErrorLogger.MegaByte);
         }
 
         #endregion

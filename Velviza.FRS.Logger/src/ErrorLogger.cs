@@ -96,7 +96,7 @@ namespace Velviza.FRS.Logger
             if (_fileStream != null && _fileStream.CanWrite)
                 CloseLog();
 
-            _lastKnownCircularFilePosition = 0;
+            _lastKnownCircularFilePosition = BeginningOfFilePosition;
             SizeLimit = sizeLimit;
             _logPath = path;
             _fileType = type;
@@ -138,7 +138,7 @@ namespace Velviza.FRS.Logger
         /// </summary>
         public static void SetCircularLinePositionToZero()
         {
-            _lastKnownCircularFilePosition = 0;
+            _lastKnownCircularFilePosition = BeginningOfFilePosition;
         }
 
         private static int GetCircularLinePosition()
@@ -167,7 +167,7 @@ namespace Velviza.FRS.Logger
             using (FileStream fs = File.Open(_logPath + "logcfg.dat",
                             FileMode.OpenOrCreate, FileAccess.ReadWrite))
             {
-                fs.Position = 0;
+                fs.Position = BeginningOfFilePosition;
                 using (StreamWriter sw = new StreamWriter(fs))
                 {
                     sw.WriteLine(_lastKnownCircularFilePosition);
@@ -381,7 +381,7 @@ namespace Velviza.FRS.Logger
         {
             if (_fileStream.Position >= SizeLimit)
             {
-                _fileStream.Position = 0;
+                _fileStream.Position = BeginningOfFilePosition;
             }
         }
 
