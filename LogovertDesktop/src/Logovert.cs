@@ -14,7 +14,6 @@ using System.Text;
 using System.IO;
 using LogovertDesktop.Exceptions;
 using Velviza.FRS.Logger;
-using System.Runtime.CompilerServices;
 
 namespace LogovertDesktop
 {
@@ -63,7 +62,6 @@ namespace LogovertDesktop
         /// header, and plot and strip lines take their trait names from its columns by position.
         /// </summary>
         string _currentHeader;
-        string _outFile;
         /// <summary>
         /// Filled by ReadLogEntries in file order. For FRS mobile lines, a reading equal to an
         /// earlier one replaces it.

@@ -21,8 +21,6 @@ namespace LogovertDesktop
     public partial class MainWindow
     {
         #region local data
-        private string _errorLogPath;
-        private string _doneMessageText;
         /// <summary>
         /// Errors reported by converters during one run; cleared at the start of each run and
         /// appended to from pool threads.

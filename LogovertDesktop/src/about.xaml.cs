@@ -6,7 +6,6 @@
  */
 using System;
 using System.Windows;
-using System.Windows.Controls;
 using System.Reflection;
 using System.IO;
 using System.Diagnostics;
