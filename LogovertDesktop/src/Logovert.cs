@@ -175,10 +175,7 @@ namespace LogovertDesktop
             int index = outFile.LastIndexOf('.');
             string pathTrunc = outFile.Substring(0, index);
             string fileEnding = outFile.Substring(index);
-            string result = String.Format("{0}-filler{1}",
-                                          pathTrunc,
-                                          fileEnding);
-            return result;
+            return String.Format("{0}-filler{1}", pathTrunc, fileEnding);
         }
 
         /// <summary>

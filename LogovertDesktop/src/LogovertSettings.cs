@@ -53,8 +53,8 @@ namespace LogovertDesktop
             // path adds the file name. Example: a data root of D:\Data gives D:\Data plus the
             // folder constant, then LogovertSettings.xml.
             var programData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-            this._settingsFilePath = _errorLogPath = Path.Combine(programData, LogovertProgramDataFolder);
-            this._settingsFilePath = Path.Combine(_settingsFilePath, SettingsFileName);
+            _errorLogPath = Path.Combine(programData, LogovertProgramDataFolder);
+            _settingsFilePath = Path.Combine(_errorLogPath, SettingsFileName);
 
             // GetDirectoryName of a path ending in a separator returns that path without the
             // separator, so this checks the program's own folder.

@@ -94,11 +94,6 @@ namespace LogovertDesktop
 
         private void ReloadFilesList()
         {
-            if (_filesList == null)
-            {
-                _filesList = new BackupLogList();
-            }
-
             _filesList = BackupLogList.Load(InputFolder.Text);
             
             // The list box's ItemsSource binds to its DataContext, so assigning the new list here

@@ -26,7 +26,7 @@ namespace LogovertDesktop
             InitializeComponent();
             var ver = Assembly.GetExecutingAssembly().GetName().Version;
             // ToString(4) prints all four version parts, for example 1.2.0.15.
-            VersionTextBlock.Text = String.Format("{0}", ver.ToString(4));
+            VersionTextBlock.Text = ver.ToString(4);
             ShowHideSendLogGrid();
         }
 

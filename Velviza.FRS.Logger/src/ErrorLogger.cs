@@ -270,9 +270,7 @@ namespace Velviza.FRS.Logger
         /// <param name="args">Object implementing the 'ToString' method.</param>
         public static void WriteErrorToLog(string errorString, params object[] args)
         {
-            string formattedErrorString = string.Format(errorString, args);
-
-            WriteErrorToLog(formattedErrorString);
+            WriteErrorToLog(string.Format(errorString, args));
         }
 
         /// <summary>
@@ -395,7 +393,7 @@ namespace Velviza.FRS.Logger
             else
             {
                 _lastKnownCircularFilePosition = GetCircularLinePosition();
-                _fileStream.Position = (_lastKnownCircularFilePosition);
+                _fileStream.Position = _lastKnownCircularFilePosition;
             }
 
             _streamWriter = new StreamWriter(_fileStream);
@@ -416,7 +414,7 @@ namespace Velviza.FRS.Logger
 
                 if (_fileStream != null)
                 {
-                    _lastKnownCircularFilePosition = (_fileStream.Position);
+                    _lastKnownCircularFilePosition = _fileStream.Position;
                 }
 
                 if (_streamWriter != null)
