@@ -145,7 +145,7 @@ namespace LogovertDesktop
             Progress1.Visibility = Visibility.Visible;
             CompleteTextBlock.Visibility = Visibility.Hidden;
 
-            // Locked because loger_ErrorOccured adds to the same list from pool threads.
+            // Locked because converter_ErrorOccured adds to the same list from pool threads.
             lock (theLock)
             {
                 _errorFiles.Clear();
@@ -281,9 +281,9 @@ namespace LogovertDesktop
             try
             {
                 var convertData = (LogovertDataMsg) msgData; 
-                var loger = new Logovert();
-                loger.ErrorOccured += loger_ErrorOccured;
-                loger.LogovertFile(convertData.InputFile, convertData.OutputFile, convertData.IncludeRawData);
+                var converter = new Logovert();
+                converter.ErrorOccured += converter_ErrorOccured;
+                converter.LogovertFile(convertData.InputFile, convertData.OutputFile, convertData.IncludeRawData);
 
                 this.Dispatcher.Invoke(new Action(() => Progress1.Value += 1.0));
             }
@@ -304,7 +304,7 @@ namespace LogovertDesktop
         /// Runs on the converting thread; records the failure for the summary and writes it to the
         /// error log.
         /// </summary>
-        void loger_ErrorOccured(object sender, LogovertErrorEventArgs e)
+        void converter_ErrorOccured(object sender, LogovertErrorEventArgs e)
         {
             lock (theLock)
             {
